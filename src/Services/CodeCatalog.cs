@@ -6,14 +6,26 @@ using System.Windows.Media;
 namespace TelsaVio.Services;
 
 /// <summary>
+/// One code table as the pages list it: the label shown, its section in VELSAREN.INI, and
+/// whether it can be chosen.
+/// </summary>
+public sealed record CodeTableInfo(string Label, string Section, bool Supported);
+
+/// <summary>
 /// Static catalogue of the code tables the settings UI lists, plus helpers that read each table's
 /// preview font and preview text from the definitions INI.
 /// </summary>
 public static class CodeCatalog
 {
+    /// <summary>
+    /// The ZALNOVIO table has the empty section name; ".ZALNOVIO." stands for it where a value
+    /// can't be empty.
+    /// </summary>
+    public const string Zalnovio = "";
+
     public static readonly CodeTableInfo[] Tables =
     [
-        new("Unicode", ":Unicode", true), new("ZALNOVIO", "", true),
+        new("Unicode", ":Unicode", true), new("ZALNOVIO", Zalnovio, true),
         new("VNI", "VNI", true), new("TCVN3 (ABC)", "VNS TiêuChuÄnVN", true),
         new("VISCII", "Viscii 1.1", true), new("VietWare", "VietWare", true),
         new("VNU", "VNU", true), new("VNLAB", "VNLAB", true),

@@ -12,7 +12,10 @@ public sealed class TextConverter : IDisposable
     /// Text is null whenever Error is non-zero. From is the table name the engine reports having
     /// used.
     /// </summary>
-    public sealed record Result(string? Text, string From, int Error);
+    public sealed record Result(string? Text, string From, ErrorCode Error);
+
+    /// <summary>The engine's error numbers.</summary>
+    public enum ErrorCode { None = 0, Unrecognized = 1, InvalidTable = 2 }
 
     private IntPtr _handle;
     private const string Dll = "vpsengine_c.dll";
@@ -69,9 +72,9 @@ public sealed class TextConverter : IDisposable
         var usedName = Encoding.GetEncoding(1252).GetString(used, 0,
             Array.IndexOf(used, (byte)0) is var z && z >= 0 ? z : used.Length);
         if (error != 0)
-            return new Result(null, usedName, error);
+            return new Result(null, usedName, (ErrorCode)error);
         // Only the first `needed` units of the buffer are output.
-        return new Result(new string(output.Take((int)needed).Select(u => (char)u).ToArray()), usedName, 0);
+        return new Result(new string(output.Take((int)needed).Select(u => (char)u).ToArray()), usedName, ErrorCode.None);
     }
 
     public void Dispose()

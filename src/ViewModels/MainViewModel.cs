@@ -7,6 +7,11 @@ using System.ComponentModel;
 
 namespace TelsaVio.ViewModels;
 
+/// <summary>
+/// Values follow declared order from 0. Inserting a member shifts later ones.
+/// </summary>
+public enum AppPage { DieuChinh, HoanChuyen, TocKy, PhienAm, KyThuat, BienSoan }
+
 /// <summary>Root view-model: giao diện chính, trang đang hiện và vùng nhắn nhanh.</summary>
 public sealed class MainViewModel : ObservableObject
 {

@@ -331,12 +331,12 @@ public sealed class PhienAmViewModel : ObservableObject
         try { result = await _voice.SpeakAsync(Text); }
         catch (Exception ex) when (ex is COMException or UnauthorizedAccessException) { }
         // Playback has started, so Speaking stays true until Ended fires.
-        if (result == VietnameseVoice.Result.Speaking) return;
+        if (result == VietnameseVoice.Result.Started) return;
         Speaking = false;
         CheckPrerequisites();
         if (result == VietnameseVoice.Result.ReopenNeeded)
         {
-            _main.ShowStatus("Giọng đọc vừa cài: hãy đóng rồi mở lại cửa sổ VelsaRen");
+            _main.ShowStatus("Giọng đọc vừa cài: hãy đóng rồi mở lại cửa sổ VelsaRen", StatusKind.Normal);
         }
         else
         {

@@ -191,17 +191,21 @@ static int match(const Converter *c, const Table *t, const uint16_t *text, size_
   return best;
 }
 
-/* How many letters a table reads in the text whose code has a non-ASCII unit. */
-static int recognised(const Converter *c, const Table *t, const uint16_t *text, size_t n) {
-  int count = 0, len;
+/* How many of the text's non-ASCII units a table reads as parts of letters; *letters gets how
+   many letters those units make. */
+static int recognised(const Converter *c, const Table *t, const uint16_t *text, size_t n, int *letters) {
+  int units = 0, len;
+  *letters = 0;
   for (size_t i = 0; i < n;) {
     int b = match(c, t, text, n, i, &len);
     if (b < 0) { i++; continue; }
+    int high = 0;
     for (int k = 0; k < len; k++)
-      if (t->code[b][k] >= 0x80) { count++; break; }
+      if (t->code[b][k] >= 0x80) high++;
+    if (high) units += high, ++*letters;
     i += len;
   }
-  return count;
+  return units;
 }
 
 EXPORT size_t zalnovio_convert_text(void *handle, const uint16_t *text, size_t n, const char *from, const char *to,
@@ -210,11 +214,12 @@ EXPORT size_t zalnovio_convert_text(void *handle, const uint16_t *text, size_t n
   Converter *c = handle;
   Table *src = NULL, *dst = find_table(c, to);
   if (strcmp(from, "AUTO") == 0) {
-    /* Each table of the file, then VNCII. */
-    int best = 0;
+    /* Each table of the file, then VNCII: the most units read, then the fewest letters, then the
+       first. */
+    int best = 0, fewest = 0;
     for (int i = 0; i <= c->count; i++) {
-      int r = recognised(c, &c->tables[i], text, n);
-      if (r > best) { best = r; src = &c->tables[i]; }
+      int letters, r = recognised(c, &c->tables[i], text, n, &letters);
+      if (r > best || (r && r == best && letters < fewest)) { best = r; fewest = letters; src = &c->tables[i]; }
     }
     *error = src ? 0 : 1;
   } else {

@@ -49,6 +49,9 @@ public class ConversionTests
         var detected = ConvertFile(c, tcvn3, TextConverter.Auto, TextConverter.UnicodeName).Result;
         Assert.Equal((Sample, Tcvn3), (detected.Text, detected.From));
 
+        var vni = ConvertFile(c, Hex("54 72 F6 F4 F8 6E 67 20 68 6F EF 63"), TextConverter.Auto, TextConverter.UnicodeName).Result;
+        Assert.Equal(("Trường học", "VNI"), (vni.Text, vni.From));
+
         var ascii = ConvertFile(c, "Plain ASCII text"u8.ToArray(), TextConverter.Auto, TextConverter.UnicodeName).Result;
         Assert.Equal((null, TextConverter.ErrorCode.Unrecognized), (ascii.Text, ascii.Error));
 

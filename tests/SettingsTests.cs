@@ -132,4 +132,21 @@ public class SettingsTests
         store.Reload();
         Assert.True(store.ChinhTa && store.Vietnamese);
     }
+
+    [Fact]
+    public void ReloadLeavesTheWindowsChangesAlone()
+    {
+        using var c = new TempConfig();
+        var store = new SettingsStore(c.Dir);
+        store.ChinhTa = true;
+        var readOnly = new SettingsStore(c.Dir, readOnly: true);
+        readOnly.HoiNga = !store.HoiNga;
+        readOnly.Reload();
+        Assert.NotEqual(store.HoiNga, readOnly.HoiNga);
+
+        var raised = 0;
+        store.PropertyChanged += (_, _) => raised++;
+        store.Reload();
+        Assert.Equal(0, raised);
+    }
 }

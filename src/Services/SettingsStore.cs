@@ -241,11 +241,14 @@ public sealed class SettingsStore : ObservableObject
     /// </summary>
     public void Reload()
     {
-        // A missing or locked file, or one under 68 bytes, keeps the current values.
+        // A missing or locked file, or one under 68 bytes, keeps the current values; so does a file
+        // that holds them already, and read-only mode, where the file never holds the changes.
+        if (_readOnly)
+            return;
         byte[] raw;
         try { raw = File.ReadAllBytes(DauPath); }
         catch (IOException) { return; }
-        if (raw.Length < DauWords * 2)
+        if (raw.Length < DauWords * 2 || MemoryMarshal.Cast<byte, ushort>(raw.AsSpan(0, DauWords * 2)).SequenceEqual(_dau))
             return;
         MemoryMarshal.Cast<byte, ushort>(raw.AsSpan(0, DauWords * 2)).CopyTo(_dau);
         foreach (var bit in new[] { nameof(Vietnamese), nameof(Method), nameof(UsedCode), nameof(TocKy), nameof(ChinhTa), nameof(HoiNga), nameof(DoubleLetter), nameof(FreeMarking), nameof(ActiveKeySet), nameof(GetKeySet) })

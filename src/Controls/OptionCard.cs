@@ -49,7 +49,7 @@ public class OptionCard : RadioButton
       {
         row[next].Focus();
         // Moving selects: the card gets focus and is checked together.
-        row[next].IsChecked = true;
+        row[next].OnClick();
       }
       e.Handled = true;
       return;

@@ -66,7 +66,7 @@ public sealed class HoanChuyenViewModel : ObservableObject
         _saveFolder = _ini.Get(OVKS5, CvFolder, "");
         _gomGiong = _ini.GetBool(OVKS5, GomGiongKey, false);
 
-        Files.CollectionChanged += (_, _) => OnPropertyChanged(nameof(HasFiles));
+        Files.CollectionChanged += (_, _) => { OnPropertyChanged(nameof(HasFiles)); CommandManager.InvalidateRequerySuggested(); };
         SwapCommand = new RelayCommand(Swap);
         RemoveFileCommand = new RelayCommand(p => { if (p is ConvertFile f) Files.Remove(f); });
         ConvertClipboardCommand = new RelayCommand(_ => ConvertClipboard(), _ => CanConvert);

@@ -99,6 +99,11 @@ public class SettingsTests
         Assert.True(store.DoubleLetter);
         store.Restore(before);
         Assert.Equal(before, Words(c));
+        store.ChinhTa = true;
+        var raised = new List<string?>();
+        store.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        store.Restore(before);
+        Assert.Contains(nameof(store.ChinhTa), raised);
     }
 
     [Fact]

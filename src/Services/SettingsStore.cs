@@ -194,7 +194,7 @@ public sealed class SettingsStore : ObservableObject
     {
         snapshot.CopyTo(_dau, 0);
         SaveDau();
-        foreach (var bit in new[] { nameof(DoubleLetter), nameof(FreeMarking), nameof(ActiveKeySet), nameof(GetKeySet), nameof(Vietnamese), nameof(Method), nameof(TocKy) })
+        foreach (var bit in new[] { nameof(DoubleLetter), nameof(FreeMarking), nameof(ActiveKeySet), nameof(GetKeySet), nameof(Vietnamese), nameof(Method), nameof(TocKy), nameof(ChinhTa), nameof(HoiNga) })
             OnPropertyChanged(bit);
     }
 
@@ -259,14 +259,18 @@ public sealed class SettingsStore : ObservableObject
     {
         if (File.Exists(DauPath))
         {
-            var raw = File.ReadAllBytes(DauPath);
+            // A locked file counts as a short one; outside read-only mode Reload reads it when the
+            // window is activated.
+            byte[] raw = [];
+            try { raw = File.ReadAllBytes(DauPath); }
+            catch (IOException) { }
             if (raw.Length >= DauWords * 2)
             {
                 MemoryMarshal.Cast<byte, ushort>(raw.AsSpan(0, DauWords * 2)).CopyTo(_dau);
                 return;
             }
         }
-        // Defaults for a missing or short file; they reach disk only with the next change.
+        // Defaults for a missing, locked or short file; they reach disk only with the next change.
         _dau[IdxVnMode] = 1;
         _dau[IdxTocKy] = 1;
         _dau[IdxDouble] = 1;

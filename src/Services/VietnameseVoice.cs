@@ -57,12 +57,16 @@ public sealed class VietnameseVoice : IDisposable
 
     MediaPlayer? _player;
 
+    /// <summary>Counts Stop calls, so a synthesis that a later Stop or SpeakAsync overtook plays nothing.</summary>
+    int _stops;
+
     public bool Speaking => _player is not null;
 
     public async Task<Result> SpeakAsync(string text)
     {
         // Ends earlier playback first, which raises Ended for it.
         Stop();
+        var call = _stops;
         var voice = Find();
         if (voice is null)
             return Installed() ? Result.ReopenNeeded : Result.NoVoice;
@@ -76,6 +80,13 @@ public sealed class VietnameseVoice : IDisposable
         catch (COMException)
         {
             return Installed() ? Result.ReopenNeeded : Result.NoVoice;
+        }
+        if (call != _stops)
+        {
+            // Stopped while synthesizing: Ended tells the caller that nothing plays.
+            stream.Dispose();
+            Ended?.Invoke();
+            return Result.Started;
         }
 
         var player = new MediaPlayer
@@ -100,11 +111,12 @@ public sealed class VietnameseVoice : IDisposable
 
     public void Stop()
     {
+        _stops++;
         var player = _player;
         if (player is null)
             return;
         // Cleared first so any event arriving after this sees another player and does nothing.
-        // Ended fires only if something was playing.
+        // Ended fires here only if something was playing.
         _player = null;
         player.Pause();
         player.Dispose();

@@ -20,8 +20,8 @@ public sealed class TocKyEntry : ObservableObject
     public string Abbr
     {
         get => _abbr;
-        // EditLabel is built from Abbr, so it is raised when Abbr changes.
-        set { if (Set(ref _abbr, value)) OnPropertyChanged(nameof(EditLabel)); }
+        // EditLabel and RemoveLabel are built from Abbr, so they are raised when Abbr changes.
+        set { if (Set(ref _abbr, value)) { OnPropertyChanged(nameof(EditLabel)); OnPropertyChanged(nameof(RemoveLabel)); } }
     }
 
     public string Text

@@ -120,11 +120,15 @@ public partial class TocKyView : System.Windows.Controls.UserControl
             var all = Vm.SortedItems.ToList();
             // FilterIndex is 1-based: 2 is the .txt entry, and any other value writes .DAT.
             if (dlg.FilterIndex == 2) TocKyFile.ExportText(dlg.FileName, all);   // UTF-8 text
-            else TocKyFile.Save(dlg.FileName, all);                              // .DAT shorthand file
+            else if (TocKyFile.Save(dlg.FileName, all) is var blocked and not '\0')  // .DAT shorthand file
+            {
+                Vm.Main.ShowStatus($"Không lưu được: tốc ký không ghi được ký tự “{blocked}”", StatusKind.Error);
+                return;
+            }
             Vm.Main.ShowStatus($"Đã lưu trữ {all.Count} mục", StatusKind.Success, "Mở thư mục",
                 () => ShellLauncher.Open(Path.GetDirectoryName(dlg.FileName)!));
         }
-        catch (IOException) { Vm.Main.ShowStatus($"Không ghi được hồ sơ “{Path.GetFileName(dlg.FileName)}”", StatusKind.Error); }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { Vm.Main.ShowStatus($"Không ghi được hồ sơ “{Path.GetFileName(dlg.FileName)}”", StatusKind.Error); }
     }
 
     // Pick a .DAT or text file and merge its rows with the current ones.
@@ -132,8 +136,8 @@ public partial class TocKyView : System.Windows.Controls.UserControl
     {
         var dlg = new OpenFileDialog { Filter = "Tốc ký (*.DAT;*.txt)|*.DAT;*.txt|Tất cả (*.*)|*.*" };
         if (dlg.ShowDialog(Window.GetWindow(this)) != true) return;
-        // Only IOException becomes a status message. Other exceptions propagate.
+        // Only I/O and access errors become a status message. Other exceptions propagate.
         try { Vm.Merge(TocKyFile.Load(dlg.FileName), "nhập"); }
-        catch (IOException) { Vm.Main.ShowStatus($"Không đọc được hồ sơ “{Path.GetFileName(dlg.FileName)}”", StatusKind.Error); }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { Vm.Main.ShowStatus($"Không đọc được hồ sơ “{Path.GetFileName(dlg.FileName)}”", StatusKind.Error); }
     }
 }

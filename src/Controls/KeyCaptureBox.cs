@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Input = System.Windows.Input;
+using TelsaVio.Services;
 
 namespace TelsaVio.Controls;
 
@@ -24,7 +25,7 @@ public class KeyCaptureBox : TextBox
     /// <summary>
     /// Displayed as blank, like 0.
     /// </summary>
-    private const ushort SameVowel = 2815;
+    private const ushort SameVowel = SettingsStore.SameVowelKey;
     private const string Listening = "…";
 
     public static readonly DependencyProperty KeyValueProperty =

@@ -119,7 +119,7 @@ public sealed class SettingsStore : ObservableObject
                     // gives ':Unicode', and '.ZALNOVIO.' becomes the empty section name.
                     if (UsedCode == ":VietNet")
                     {
-                        var memo = _ini.Get("VELSAREN_PARM", "Memo_Code", ":Unicode");
+                        var memo = _ini.Get(AppPaths.SectionParm, "Memo_Code", ":Unicode");
                         if (memo is "" or ":VietNet")
                             memo = ":Unicode";
                         WriteIni("Used_Code", "\"" + (memo == ".ZALNOVIO." ? "" : memo) + "\"");
@@ -141,7 +141,7 @@ public sealed class SettingsStore : ObservableObject
     const string Absent = "\x01";
 
     /// <remarks>An absent value is not an empty one: <c>""</c> is a legal section name (".ZALNOVIO.").</remarks>
-    public string UsedCode => _ini.Get("VELSAREN_PARM", "Used_Code", Absent) is Absent ? ":Unicode" : _ini.Get("VELSAREN_PARM", "Used_Code", Absent)!;
+    public string UsedCode => _ini.Get(AppPaths.SectionParm, "Used_Code", Absent) is Absent ? ":Unicode" : _ini.Get(AppPaths.SectionParm, "Used_Code", Absent)!;
 
     public void SetUsedCode(string section)
     {
@@ -220,8 +220,8 @@ public sealed class SettingsStore : ObservableObject
 
     public int ActiveKeySet
     {
-        get => _dau[0] == 1 ? 1 : 0;
-        set => SetWord(0, value == 1);
+        get => _dau[IdxNumEnsDau] == 1 ? 1 : 0;
+        set => SetWord(IdxNumEnsDau, value == 1);
     }
 
     /// <summary>
@@ -301,7 +301,7 @@ public sealed class SettingsStore : ObservableObject
     void WriteIni(string key, string value)
     {
         if (!_readOnly)
-            _ini.Set("VELSAREN_PARM", key, value);
+            _ini.Set(AppPaths.SectionParm, key, value);
     }
 
     [DllImport("user32")]

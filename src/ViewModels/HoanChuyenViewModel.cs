@@ -61,10 +61,10 @@ public sealed class HoanChuyenViewModel : ObservableObject
         ToTables = real;
         // A stored section not found in the list falls back to Auto, or for the target to the
         // first table.
-        _from = FromTables.FirstOrDefault(t => t.Section == _ini.Get(OVKS5, CvFrom, "AUTO")) ?? Auto;
-        _to = ToTables.FirstOrDefault(t => t.Section == _ini.Get(OVKS5, CvTo, ":Unicode")) ?? ToTables[0];
-        _saveFolder = _ini.Get(OVKS5, CvFolder, "");
-        _gomGiong = _ini.GetBool(OVKS5, GomGiongKey, false);
+        _from = FromTables.FirstOrDefault(t => t.Section == _ini.Get(AppPaths.Section5, CvFrom, TextConverter.Auto)) ?? Auto;
+        _to = ToTables.FirstOrDefault(t => t.Section == _ini.Get(AppPaths.Section5, CvTo, TextConverter.UnicodeName)) ?? ToTables[0];
+        _saveFolder = _ini.Get(AppPaths.Section5, CvFolder, "");
+        _gomGiong = _ini.GetBool(AppPaths.Section5, GomGiongKey, false);
 
         Files.CollectionChanged += (_, _) => { OnPropertyChanged(nameof(HasFiles)); CommandManager.InvalidateRequerySuggested(); };
         SwapCommand = new RelayCommand(Swap);
@@ -79,7 +79,7 @@ public sealed class HoanChuyenViewModel : ObservableObject
     public ICommand ConvertClipboardCommand { get; }
     public ICommand ConvertFilesCommand { get; }
 
-    public static readonly CodeTableInfo Auto = new CodeTableInfo("AUTO — tự nhận dạng", "AUTO", true);
+    public static readonly CodeTableInfo Auto = new CodeTableInfo("AUTO — tự nhận dạng", TextConverter.Auto, true);
     public IReadOnlyList<CodeTableInfo> FromTables { get; }
     public IReadOnlyList<CodeTableInfo> ToTables { get; }
 
@@ -252,7 +252,7 @@ public sealed class HoanChuyenViewModel : ObservableObject
 
     private static string Suffix(CodeTableInfo t) => t.Section switch
     {
-        ":Unicode" => "unicode",
+        TextConverter.UnicodeName => "unicode",
         CodeCatalog.Zalnovio => "zalnovio",
         _ => new string(t.Label.ToLowerInvariant().TakeWhile(char.IsLetterOrDigit).ToArray()),
     };
@@ -264,7 +264,6 @@ public sealed class HoanChuyenViewModel : ObservableObject
         set { if (Set(ref _gomGiong, value)) Persist(GomGiongKey, value ? "1" : "0"); }
     }
 
-    private const string OVKS5 = "VELSAREN5";
     private const string CvFrom = "ConvertFrom";
     private const string CvTo = "ConvertTo";
     private const string CvFolder = "ConvertFolder";
@@ -273,5 +272,5 @@ public sealed class HoanChuyenViewModel : ObservableObject
     /// <summary>
     /// In read-only mode choices change only in memory and are never written.
     /// </summary>
-    private void Persist(string key, string value) { if (!_readOnly) _ini.Set(OVKS5, key, value); }
+    private void Persist(string key, string value) { if (!_readOnly) _ini.Set(AppPaths.Section5, key, value); }
 }

@@ -37,10 +37,10 @@ public sealed class KeyTileViewModel : ObservableObject
     public string Hint { get => _hint; set { if (Set(ref _hint, value)) OnPropertyChanged(nameof(ShowHint)); } }
 
     /// <summary>
-    /// True only for key 0 or 0x0AFF with a non-empty hint. The "is … or" pattern binds before
+    /// True only for key 0 or SameVowelKey with a non-empty hint. The "is … or" pattern binds before
     /// &amp;&amp;.
     /// </summary>
-    public bool ShowHint => _key is 0 or 0x0AFF && _hint.Length > 0;
+    public bool ShowHint => _key is 0 or SettingsStore.SameVowelKey && _hint.Length > 0;
 
     private bool _conflict;
     public bool Conflict

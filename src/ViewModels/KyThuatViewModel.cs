@@ -164,7 +164,7 @@ public sealed class KyThuatViewModel : ObservableObject
                 : SettingsStore.Detect(_store.ActiveKeySet, [.. Tiles.Select(t => t.Key), Escape.Key], _store.DoubleLetter);
             // Với Telex hai ô â và đ chính là a và d (aa, dd), nên đã đúng là Telex thì hiện hint đó.
             var telex = detected == KeyPreset.Telex;
-            Tiles[5].Hint = telex || Tiles[5].Key == 2815 ? "aa" : "";   // â
+            Tiles[5].Hint = telex || Tiles[5].Key == SettingsStore.SameVowelKey ? "aa" : "";   // â
             Tiles[8].Hint = telex ? "dd" : "";                           // đ
             return detected;
         }

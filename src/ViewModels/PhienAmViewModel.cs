@@ -39,7 +39,7 @@ public sealed class PhienAmViewModel : ObservableObject
         _main = main;
         _readOnly = readOnly;
         _ini = main.Store.Ini;
-        var keys = _ini.Get("VELSAREN5", KeyHotkey, Hotkeys[0].Keys);
+        var keys = _ini.Get(AppPaths.Section5, KeyHotkey, Hotkeys[0].Keys);
         // Match the stored hotkey ignoring case. A value that matches no suggestion is kept as its
         // own option so a hand-set key survives.
         _hotkey = Hotkeys.FirstOrDefault(h => string.Equals(h.Keys, keys, StringComparison.OrdinalIgnoreCase))
@@ -393,7 +393,7 @@ public sealed class PhienAmViewModel : ObservableObject
             // Null and unchanged values are ignored. In read-only mode the choice changes only in
             // memory and is not written to the ini file.
             if (value is null || !Set(ref _hotkey, value)) return;
-            if (!_readOnly) _ini.Set("VELSAREN5", KeyHotkey, value.Keys);
+            if (!_readOnly) _ini.Set(AppPaths.Section5, KeyHotkey, value.Keys);
             OnPropertyChanged(nameof(HotkeyKeys));
             OnPropertyChanged(nameof(HotkeyNote));
         }

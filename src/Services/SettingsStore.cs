@@ -68,8 +68,8 @@ public sealed class SettingsStore : ObservableObject
         // Only Function selects set 1; Custom copies no keys and just returns to set 0.
         _dau[IdxNumEnsDau] = (ushort)(preset == KeyPreset.Function ? 1 : 0);
         SaveDau();
-        foreach (var bit in new[] { nameof(DoubleLetter), nameof(ActiveKeySet), nameof(GetKeySet) })
-            OnPropertyChanged(bit);
+        foreach (var name in new[] { nameof(DoubleLetter), nameof(ActiveKeySet), nameof(GetKeySet) })
+            OnPropertyChanged(name);
     }
 
     readonly ushort[] _dau = new ushort[DauWords];
@@ -194,8 +194,8 @@ public sealed class SettingsStore : ObservableObject
     {
         snapshot.CopyTo(_dau, 0);
         SaveDau();
-        foreach (var bit in new[] { nameof(DoubleLetter), nameof(FreeMarking), nameof(ActiveKeySet), nameof(GetKeySet), nameof(Vietnamese), nameof(Method), nameof(TocKy), nameof(ChinhTa), nameof(HoiNga) })
-            OnPropertyChanged(bit);
+        foreach (var name in new[] { nameof(DoubleLetter), nameof(FreeMarking), nameof(ActiveKeySet), nameof(GetKeySet), nameof(Vietnamese), nameof(Method), nameof(TocKy), nameof(ChinhTa), nameof(HoiNga) })
+            OnPropertyChanged(name);
     }
 
     public bool TocKy { get => _dau[IdxTocKy] != 0; set => SetWord(IdxTocKy, value); }
@@ -251,8 +251,8 @@ public sealed class SettingsStore : ObservableObject
         if (raw.Length < DauWords * 2 || MemoryMarshal.Cast<byte, ushort>(raw.AsSpan(0, DauWords * 2)).SequenceEqual(_dau))
             return;
         MemoryMarshal.Cast<byte, ushort>(raw.AsSpan(0, DauWords * 2)).CopyTo(_dau);
-        foreach (var bit in new[] { nameof(Vietnamese), nameof(Method), nameof(UsedCode), nameof(TocKy), nameof(ChinhTa), nameof(HoiNga), nameof(DoubleLetter), nameof(FreeMarking), nameof(ActiveKeySet), nameof(GetKeySet) })
-            OnPropertyChanged(bit);
+        foreach (var name in new[] { nameof(Vietnamese), nameof(Method), nameof(UsedCode), nameof(TocKy), nameof(ChinhTa), nameof(HoiNga), nameof(DoubleLetter), nameof(FreeMarking), nameof(ActiveKeySet), nameof(GetKeySet) })
+            OnPropertyChanged(name);
     }
 
     void Load()

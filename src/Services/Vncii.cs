@@ -64,9 +64,9 @@ public static class Vncii
   private static Dictionary<char, byte> BuildFromUnicode()
   {
     var table = new Dictionary<char, byte>();
-    var sparse = BuildToUnicode();
+    var toUnicode = BuildToUnicode();
     for (var i = 0; i < 256; i++)
-      table.TryAdd(sparse[i], (byte)i);
+      table.TryAdd(toUnicode[i], (byte)i);
     return table;
   }
 

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Input = System.Windows.Input;
 using TelsaVio.Services;
 
 namespace TelsaVio.Controls;
@@ -91,7 +90,7 @@ public class KeyCaptureBox : TextBox
         }
         else if (key >= Key.F1 && key <= Key.F16)
         {
-            Commit((ushort)(FunctionBase + Input.KeyInterop.VirtualKeyFromKey(key)));
+            Commit((ushort)(FunctionBase + KeyInterop.VirtualKeyFromKey(key)));
             e.Handled = true;
         }
         else if (key is not (Key.Escape or Key.Tab or Key.Enter) &&
@@ -129,7 +128,7 @@ public class KeyCaptureBox : TextBox
         Text = Display(value);
         // Posted at Input priority so focus moves only after the current key event finishes.
         if (value != 0 && AdvanceOnCapture)
-            _ = Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, (Action)FocusNextInList);
+            _ = Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, FocusNextInList);
     }
 
     /// <summary>Advance to the next box in document order inside the enclosing list after a capture.</summary>
@@ -139,7 +138,7 @@ public class KeyCaptureBox : TextBox
     private void FocusNextInList()
     {
         // The enclosing list bounds the walk.
-        var p = (DependencyObject?)this;
+        DependencyObject? p = this;
         // Walks up to the nearest ItemsControl. With none there is no advance.
         for (; p != null && p is not ItemsControl; p = VisualTreeHelper.GetParent(p)) { }
         if (p == null) return;

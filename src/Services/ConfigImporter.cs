@@ -98,8 +98,7 @@ public static class ConfigImporter
                 continue;
             var ch = cp1252.GetString(new[] { (byte)key })[0];
             // VkKeyScanExW returns -1 when no key on the layout produces the character.
-            var isTypable = VkKeyScanExW(ch, hkl) != -1;
-            if (isTypable)
+            if (VkKeyScanExW(ch, hkl) != -1)
                 continue;
             words[10 + i] = fallbacks[i];
             fixedCount++;

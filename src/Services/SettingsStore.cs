@@ -13,7 +13,7 @@ public sealed class SettingsStore : ObservableObject
     /// </summary>
     const int DauWords = 34;
     const int IdxNumEnsDau = 0, IdxTocKy = 1, IdxChinhTa = 2, IdxHoiNga = 3, IdxDouble = 4;
-    const int IdxVnMode = 5, IdxEnsDau = 10, IdxOptions5 = 6;
+    const int IdxVnMode = 5, IdxEnsDau = 10, IdxOptions = 6;
 
     public const ushort SameVowelKey = 0xAFF;
     public static readonly ushort[] FunctionKeySet = [0xA70, 0xA71, 0xA72, 0xA73, 0xA74, 0xA75, 0xA76, 0xA77, 0xA78, 0xA7A];
@@ -209,7 +209,7 @@ public sealed class SettingsStore : ObservableObject
     /// <summary>
     /// Reads bit 0 only, but the setter writes the whole word as 0 or 1, clearing its other bits.
     /// </summary>
-    public bool FreeMarking { get => (_dau[IdxOptions5] & 1) != 0; set => SetWord(IdxOptions5, value); }
+    public bool FreeMarking { get => (_dau[IdxOptions] & 1) != 0; set => SetWord(IdxOptions, value); }
 
     /// <summary>
     /// k &lt; 128 keeps SameVowelKey (0xAFF) and the function-key codes from being read as letters.

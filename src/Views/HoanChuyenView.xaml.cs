@@ -6,7 +6,7 @@ using TelsaVio.ViewModels;
 
 namespace TelsaVio.Views;
 
-/// <summary>Business logic for HoanChuyenView.xaml: file staging and drag-and-drop.</summary>
+/// <summary>Code-behind for HoanChuyenView.xaml: file staging and drag-and-drop.</summary>
 public partial class HoanChuyenView : System.Windows.Controls.UserControl
 {
     public HoanChuyenView() => InitializeComponent();

@@ -4,14 +4,14 @@ using TelsaVio.ViewModels;
 
 namespace TelsaVio.Views;
 
-/// <summary>Business logic for KyThuatView.xaml: preset hotkey panel.</summary>
+/// <summary>Code-behind for KyThuatView.xaml: the tone keys are applied on leaving the page.</summary>
 public partial class KyThuatView : System.Windows.Controls.UserControl
 {
     public KyThuatView()
     {
         InitializeComponent();
-        // Any pending preset change is applied when the panel unloads, for example on switching
-        // pages.
+        // Tone keys edited but not applied are applied when the page unloads, for example on
+        // switching pages.
         Unloaded += (_, _) => (DataContext as KyThuatViewModel)?.ApplyIfPending();
     }
 }

@@ -12,7 +12,7 @@ using TelsaVio.ViewModels;
 
 namespace TelsaVio.Views;
 
-/// <summary>Business logic for TocKyView.xaml: file dialogs and row feedback.</summary>
+/// <summary>Code-behind for TocKyView.xaml: file dialogs and row feedback.</summary>
 public partial class TocKyView : System.Windows.Controls.UserControl
 {
     public TocKyView()
